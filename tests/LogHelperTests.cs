@@ -22,9 +22,13 @@ namespace Common.Log.Tests
 			LogHelper.AllowLog = "all";
 		}
 
-		private string DayFolder
+		/// <summary>
+		/// 与TxtLogWriter相同的日期文件夹：Log\年\月\yyyyMMdd
+		/// </summary>
+		private string DayFolder(int daysAgo = 0)
 		{
-			get { return mRoot + "\\Log\\" + DateTime.Now.Year + "\\" + DateTime.Now.Month + "\\" + DateTime.Now.ToString("yyyyMMdd"); }
+			var date = DateTime.Now.Date.AddDays(-daysAgo);
+			return mRoot + "\\Log\\" + date.Year + "\\" + date.Month + "\\" + date.ToString("yyyyMMdd");
 		}
 
 		/// <summary>
@@ -55,7 +59,7 @@ namespace Common.Log.Tests
 		{
 			LogHelper.WriteInfo("info message", PathEnum.ImageQuality);
 
-			var text = ReadWritten(DayFolder + "\\ImageQuality\\_Info.log", "info message");
+			var text = ReadWritten(DayFolder() + "\\ImageQuality\\_Info.log", "info message");
 			Assert.StartsWith("[INFO]", text);
 		}
 
@@ -64,7 +68,7 @@ namespace Common.Log.Tests
 		{
 			LogHelper.WriteLog("warn caption", "warn text", ErrLevel.Warn);
 
-			var text = ReadWritten(DayFolder + "\\HotTemp\\_Warn.log", "warn text");
+			var text = ReadWritten(DayFolder() + "\\HotTemp\\_Warn.log", "warn text");
 			Assert.StartsWith("[WARN]", text);
 			Assert.Contains("warn caption", text);
 		}
@@ -78,7 +82,7 @@ namespace Common.Log.Tests
 
 			LogHelper.WriteLog("error caption", caught, ErrLevel.Error, PathEnum.RL);
 
-			var text = ReadWritten(DayFolder + "\\RL\\_Error.log", "broken");
+			var text = ReadWritten(DayFolder() + "\\RL\\_Error.log", "broken");
 			Assert.Contains(caught.StackTrace, text);
 		}
 
@@ -87,7 +91,7 @@ namespace Common.Log.Tests
 		{
 			LogHelper.WriteLog(new MsgInfo { Content = "unknown folder", ErrLevel = ErrLevel.Debug, FileNamePath = PathEnum.Unknown });
 
-			var text = ReadWritten(DayFolder + "\\Debug_Debug.log", "unknown folder");
+			var text = ReadWritten(DayFolder() + "\\Debug_Debug.log", "unknown folder");
 			Assert.StartsWith("[DEBUG]", text);
 		}
 
@@ -96,7 +100,7 @@ namespace Common.Log.Tests
 		{
 			LogHelper.LogStackTrace("trace message");
 
-			var text = ReadWritten(DayFolder + "\\HotTemp\\_Info.log", "trace message");
+			var text = ReadWritten(DayFolder() + "\\HotTemp\\_Info.log", "trace message");
 			Assert.Contains("Stack Trace:", text);
 			Assert.Contains("LogStackTrace(System.String)", text);
 		}
@@ -113,9 +117,9 @@ namespace Common.Log.Tests
 			LogHelper.WriteLog("c", "all passes", ErrLevel.Error);
 
 			// 队列按顺序写入，最后一条写完时前面的都已处理
-			var error = ReadWritten(DayFolder + "\\HotTemp\\_Error.log", "all passes");
+			var error = ReadWritten(DayFolder() + "\\HotTemp\\_Error.log", "all passes");
 			Assert.DoesNotContain("blocked", error);
-			ReadWritten(DayFolder + "\\HotTemp\\_Warn.log", "warn passes");
+			ReadWritten(DayFolder() + "\\HotTemp\\_Warn.log", "warn passes");
 		}
 
 		/// <summary>
@@ -161,36 +165,32 @@ namespace Common.Log.Tests
 		[Fact]
 		public void StaticConstructor_PurgesDayFoldersOlderThanLogSaveTime()
 		{
-			Func<int, string> dayFolder = days =>
-			{
-				var date = DateTime.Now.Date.AddDays(-days);
-				return mRoot + "\\Log\\" + date.Year + "\\" + date.Month + "\\" + date.ToString("yyyyMMdd");
-			};
-			foreach (var days in new[] { 0, 7, 8 }) Directory.CreateDirectory(dayFolder(days));
+			foreach (var days in new[] { 0, 7, 8 }) Directory.CreateDirectory(DayFolder(days));
 			var notADate = mRoot + "\\Log\\2020\\1\\backup";
 			Directory.CreateDirectory(notADate);
 
 			SettingsInNewDomain("LogSaveTime", "7");
 
-			Assert.True(Directory.Exists(dayFolder(0)));
-			Assert.True(Directory.Exists(dayFolder(7)));
-			Assert.False(Directory.Exists(dayFolder(8)));
+			Assert.True(Directory.Exists(DayFolder(0)));
+			Assert.True(Directory.Exists(DayFolder(7)));
+			Assert.False(Directory.Exists(DayFolder(8)));
 			Assert.True(Directory.Exists(notADate));
 		}
 
 		[Fact]
 		public void WriteLog_OverLogSize_MovesFileToFirstFreeSuffix()
 		{
-			var path = DayFolder + "\\HotTemp\\_Status.log";
-			Directory.CreateDirectory(DayFolder + "\\HotTemp");
+			var path = DayFolder() + "\\HotTemp\\_Status.log";
+			Directory.CreateDirectory(DayFolder() + "\\HotTemp");
 			File.WriteAllText(path + "1", "older");
-			using (var stream = new FileStream(path, FileMode.Create)) stream.SetLength(LogHelper.LogSize * 1024L * 1024 + 1);
+			var overLimit = LogHelper.LogSize * 1024L * 1024 + 1;
+			using (var stream = new FileStream(path, FileMode.Create)) stream.SetLength(overLimit);
 
 			LogHelper.WriteLog("c", "fresh line", ErrLevel.Status);
 
 			var text = ReadWritten(path, "fresh line");
 			Assert.StartsWith("[STATUS]", text);
-			Assert.Equal(LogHelper.LogSize * 1024L * 1024 + 1, new FileInfo(path + "2").Length);
+			Assert.Equal(overLimit, new FileInfo(path + "2").Length);
 			Assert.Equal("older", File.ReadAllText(path + "1"));
 		}
 
