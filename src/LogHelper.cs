@@ -55,9 +55,16 @@ namespace Common.Log
 			{
 				srLogWriters.Add(new TxtLogWriter());
 
-                // Also purges old day folders, so a failure here skips starting the background
-                // loop and messages then only accumulate in the queue.
-                InitAppConfig();
+				// Also purges old day folders; a failure here is logged and the background loop
+				// still starts, keeping the settings read so far.
+				try
+				{
+					InitAppConfig();
+				}
+				catch (Exception)
+				{
+					WriteLog(new MsgInfo { Content = "日志初始化错误。" });
+				}
 
 				//支持多平台写日志
 				System.Threading.ThreadPool.QueueUserWorkItem((state) =>
@@ -80,9 +87,13 @@ namespace Common.Log
 							{
 								foreach (var logWriter in srLogWriters)
 								{
-									// An exception thrown by a writer is not caught here and ends
-									// this loop, after which nothing more is written.
-									logWriter.WriteLogInfo(exceptionString);//入栈写入日志文本
+									// An exception thrown by a writer loses this message for that
+									// writer only; the loop goes on with the next one.
+									try
+									{
+										logWriter.WriteLogInfo(exceptionString);//入栈写入日志文本
+									}
+									catch (Exception) { }
 								}
 							}
 							exceptionString = null;//处理完对清空实体

@@ -68,6 +68,7 @@ namespace Common.Log
 
         public void WriteLogInfo(MsgInfo model)
         {
+            mLogFile = "";
             // Month is not zero-padded, giving folders such as Log\2024\3\20240310.
             string logFile = LogHelper.LogRootPath + "\\Log\\" + DateTime.Now.Year + "\\" + DateTime.Now.Month + "\\" + DateTime.Now.ToString("yyyyMMdd");
             // Unknown puts files straight in the day folder, named by level; named areas get a
@@ -78,8 +79,8 @@ namespace Common.Log
             {
                 Directory.CreateDirectory(logFile);
             }
-            // mLogFile is instance state reused across calls and reset at the end, so this writer
-            // must only be called from one thread.
+            // mLogFile is instance state reused across calls and reset at the start and the end, so
+            // this writer must only be called from one thread.
             mLogFile = logFile + "\\" + mLogFile;
             switch (model.ErrLevel)
             {
@@ -89,7 +90,7 @@ namespace Common.Log
                 case ErrLevel.Error: VtLog("[ERROR] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
                 case ErrLevel.Status: VtLog("[STATUS] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
                 case ErrLevel.Test: VtLog("[Test] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
-                // Throwing here leaves mLogFile unreset and ends the background loop.
+                // Throwing here loses this message; the next call starts from a reset mLogFile.
                 default: throw new ArgumentOutOfRangeException();
             }
             mLogFile = "";

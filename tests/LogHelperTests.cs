@@ -175,6 +175,10 @@ namespace Common.Log.Tests
 			Assert.True(Directory.Exists(DayFolder(7)));
 			Assert.False(Directory.Exists(DayFolder(8)));
 			Assert.True(Directory.Exists(notADate));
+
+			// 配置文件写错时读取失败：这个错误被写入，后台线程照常启动
+			SettingsInNewDomain("LogSaveTime", "\"");
+			ReadWritten(DayFolder() + "\\HotTemp\\_Error.log", "日志初始化错误");
 		}
 
 		[Fact]
@@ -192,6 +196,13 @@ namespace Common.Log.Tests
 			Assert.StartsWith("[STATUS]", text);
 			Assert.Equal(overLimit, new FileInfo(path + "2").Length);
 			Assert.Equal("older", File.ReadAllText(path + "1"));
+
+			// 移走的目标名被文件夹占着时移动失败：这一条丢失，下一条照常写入
+			Directory.CreateDirectory(path + "3");
+			using (var stream = new FileStream(path, FileMode.Open)) stream.SetLength(overLimit);
+			LogHelper.WriteLog("c", "lost line", ErrLevel.Status);
+			LogHelper.WriteLog("c", "after failed move", ErrLevel.Warn);
+			ReadWritten(DayFolder() + "\\HotTemp\\_Warn.log", "after failed move");
 		}
 
 		[Fact]
