@@ -17,7 +17,7 @@ namespace Common.Log
 		/// Shared between callers and the background loop; every Enqueue and Dequeue takes a lock
 		/// on this queue.
 		/// </summary>
-		private static readonly Queue<MsgInfo> srExceptionStringQueue;
+		private static readonly Queue<MsgInfo> srMsgQueue;
 
 		/// <summary>
 		/// Each queued message goes to every writer in this list, in order, on the background
@@ -48,7 +48,7 @@ namespace Common.Log
 		/// </summary>
 		static LogHelper()
 		{
-			srExceptionStringQueue = new Queue<MsgInfo>();
+			srMsgQueue = new Queue<MsgInfo>();
 			srLogWriters = new List<ILogWriter>();
 
 			try
@@ -69,21 +69,21 @@ namespace Common.Log
 				//支持多平台写日志
 				System.Threading.ThreadPool.QueueUserWorkItem((state) =>
 				{
-					MsgInfo exceptionString;//缓存日志实体
+					MsgInfo msg;//缓存日志实体
 
 					while (true)
 					{
 						// Count is read outside the lock; only this loop dequeues, so a nonzero
 						// count still holds when the lock is taken.
-						if (srExceptionStringQueue.Count > 0)
+						if (srMsgQueue.Count > 0)
 						{
-							lock (srExceptionStringQueue)
+							lock (srMsgQueue)
 							{
-								exceptionString = srExceptionStringQueue.Dequeue();//出对
+								msg = srMsgQueue.Dequeue();//出对
 							}
 
 							//多平台写入日志
-							if (exceptionString != null)
+							if (msg != null)
 							{
 								foreach (var logWriter in srLogWriters)
 								{
@@ -91,12 +91,12 @@ namespace Common.Log
 									// writer only; the loop goes on with the next one.
 									try
 									{
-										logWriter.WriteLogInfo(exceptionString);//入栈写入日志文本
+										logWriter.WriteLogInfo(msg);//入栈写入日志文本
 									}
 									catch (Exception) { }
 								}
 							}
-							exceptionString = null;//处理完对清空实体
+							msg = null;//处理完对清空实体
 						}
 						else
 						{
@@ -213,9 +213,9 @@ namespace Common.Log
 			// Outside "all", only the exact configured level passes, not that level and above.
 			if (exceptionTxt != null && (AllowLog.ToLower() == "all" || AllowLog.ToLower() == exceptionTxt.ErrLevel.ToString().ToLower()))
 			{
-				lock (srExceptionStringQueue)
+				lock (srMsgQueue)
 				{
-					srExceptionStringQueue.Enqueue(exceptionTxt);
+					srMsgQueue.Enqueue(exceptionTxt);
 				}
 			}
 		}
