@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.IO;
 
@@ -21,11 +20,11 @@ namespace Common.Log
         /// </summary>
         /// <param name="text"></param>
         /// <param name="err"></param>
-        private void VtLog(String text, ErrLevel err)
+        private void AppendLog(String text, ErrLevel err)
         {
             // Files are split by level, e.g. ...\HotTemp\_Error.log.
             string path = mLogFile + "_" + err.ToString() + ".log";
-            if (System.IO.File.Exists(path))
+            if (File.Exists(path))
             {
                 FileInfo fi = new FileInfo(path);
                 // Checked before writing, so a file can exceed the limit by one line. With LogSize
@@ -55,7 +54,7 @@ namespace Common.Log
                 // to.
                 using (FileStream fileStream = new FileStream(path, FileMode.Append, FileAccess.Write,  FileShare.ReadWrite ))
                 {
-                    using (StreamWriter sw = new StreamWriter(fileStream, System.Text.Encoding.UTF8))
+                    using (StreamWriter sw = new StreamWriter(fileStream, Encoding.UTF8))
                     {
                         sw.Write(text + " " + DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss.fff] ") + "\r\n");
                         sw.Close();
@@ -84,12 +83,12 @@ namespace Common.Log
             mLogFile = logFile + "\\" + mLogFile;
             switch (model.ErrLevel)
             {
-                case ErrLevel.Info: VtLog("[INFO] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
-                case ErrLevel.Debug: VtLog("[DEBUG] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
-                case ErrLevel.Warn: VtLog("[WARN] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
-                case ErrLevel.Error: VtLog("[ERROR] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
-                case ErrLevel.Status: VtLog("[STATUS] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
-                case ErrLevel.Test: VtLog("[Test] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
+                case ErrLevel.Info: AppendLog("[INFO] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
+                case ErrLevel.Debug: AppendLog("[DEBUG] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
+                case ErrLevel.Warn: AppendLog("[WARN] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
+                case ErrLevel.Error: AppendLog("[ERROR] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
+                case ErrLevel.Status: AppendLog("[STATUS] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
+                case ErrLevel.Test: AppendLog("[Test] " + model.AddTime + " => " + model.Caption + " " + model.Content, model.ErrLevel); break;
                 // Throwing here loses this message; the next call starts from a reset mLogFile.
                 default: throw new ArgumentOutOfRangeException();
             }
