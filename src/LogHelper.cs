@@ -288,14 +288,14 @@ namespace Common.Log
         {
             if (Directory.Exists(path))
             {
-                var s = Directory.GetDirectories(path);
-                var files = new string[s.Length];
-                for (int i = 0; i < s.Length; i++)
+                var directories = Directory.GetDirectories(path);
+                var names = new string[directories.Length];
+                for (int i = 0; i < directories.Length; i++)
                 {
-                    files[i] = Path.GetFileName(s[i]);
+                    names[i] = Path.GetFileName(directories[i]);
                 }
 
-                return files;
+                return names;
             }
             // Null, not empty, when the folder is missing; callers check for null.
             return null;
