@@ -79,7 +79,7 @@ namespace Common.Log
 						{
 							lock (srMsgQueue)
 							{
-								msg = srMsgQueue.Dequeue();//出对
+								msg = srMsgQueue.Dequeue();//出队
 							}
 
 							//多平台写入日志
@@ -203,7 +203,7 @@ namespace Common.Log
         /// <summary>
         /// 写日志错误信息
         /// </summary>
-        /// <param name="exceptionTxt">写日志的错误担心</param>
+        /// <param name="exceptionTxt">写日志的错误信息</param>
         public static void WriteLog(MsgInfo exceptionTxt)
 		{
 			// "no" disables everything; any unrecognised value acts like a single level name that
